@@ -1,0 +1,53 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Controls.Primitives;
+using System.Windows.Navigation;
+
+namespace ElmeLin
+{
+    public partial class SettingsView
+    {
+        ITransition transition;
+        public SettingsView()
+        {
+            InitializeComponent();
+        }
+
+
+        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            if (transition != null)
+            {
+                transition.Stop();
+                transition = null;
+            }
+            // The theme is applied both on arrival and on leaving this page.
+            Theme.Instance.Apply();
+            base.OnNavigatedTo(e);
+        }
+
+        /// <summary>
+        /// Back is cancelled so the turnstile-out can play first. GoBack runs only when the
+        /// animation completes.
+        /// </summary>
+        protected override void OnBackKeyPress(CancelEventArgs e)
+        {
+            e.Cancel = true;
+            base.OnBackKeyPress(e);
+            var t = new TurnstileTransition() { Mode = TurnstileTransitionMode.BackwardOut };
+            transition = t.GetTransition(this);
+            transition.Completed += (s, args) => this.NavigationService.GoBack();
+            transition.Begin();
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            Theme.Instance.Apply();
+            base.OnNavigatedFrom(e);
+        }
+    }
+}
