@@ -10,9 +10,6 @@ namespace ElmeLin
 {
     public partial class App : Application
     {
-        // Easy access to the root frame of the Phone Application.
-        public PhoneApplicationFrame RootFrame { get; private set; }
-
         /// <summary>
         /// Constructor for the Application object.
         /// </summary>
@@ -65,29 +62,6 @@ namespace ElmeLin
         {
         }
 
-        // Code to execute if a navigation fails
-        private void RootFrame_NavigationFailed(object sender, NavigationFailedEventArgs e)
-        {
-            // Outside the debugger a navigation failure is ignored here.
-            if (Debugger.IsAttached)
-            {
-                // A navigation has failed; break into the debugger
-                Debugger.Break();
-            }
-        }
-
-        // Code to execute on Unhandled Exceptions
-        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
-        {
-            // The exception is not marked handled, so outside the debugger the runtime's default
-            // handling still applies.
-            if (Debugger.IsAttached)
-            {
-                // An unhandled exception has occurred; break into the debugger
-                Debugger.Break();
-            }
-        }
-
         #region Phone application initialization
 
         // Avoid double-initialization
@@ -117,6 +91,8 @@ namespace ElmeLin
 
             // Handle navigation failures
             RootFrame.NavigationFailed += RootFrame_NavigationFailed;
+            // Theme colors are applied before any page shows, so the first page already uses them.
+            Theme.Instance.ApplyColorTheme();
 
             // Ensure we don't initialize again
             phoneApplicationInitialized = true;

@@ -35,7 +35,7 @@ namespace ElmeLin
         private void PrepareHot()
         {
             var root = VisualStatesHelper.GetImplementationRoot(this.HotCommentsScrollViewer);
-            var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == Orientation.Vertical select scb;
+            var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == System.Windows.Controls.Orientation.Vertical select scb;
 
             foreach (var bar in bars)
             {
@@ -47,7 +47,7 @@ namespace ElmeLin
         private void PrepareAll()
         {
             var root = VisualStatesHelper.GetImplementationRoot(this.AllCommentsScrollViewer);
-            var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == Orientation.Vertical select scb;
+            var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == System.Windows.Controls.Orientation.Vertical select scb;
 
             foreach (var bar in bars)
             {

@@ -37,7 +37,7 @@ namespace ElmeLin
             ViewModel.DetailView -= ViewModel_DetailView;
             ViewModel.DetailView += new EventHandler(ViewModel_DetailView);
             var root = VisualStatesHelper.GetImplementationRoot(this.MainListBox);
-            var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == Orientation.Vertical select scb;
+            var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == System.Windows.Controls.Orientation.Vertical select scb;
             
             foreach (var bar in bars)
             {

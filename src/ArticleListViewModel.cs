@@ -7,7 +7,6 @@ using Microsoft.Phone.Reactive;
 using System.Globalization;
 using ElmeLin.ViewModels;
 using Microsoft.Practices.WindowsPhone;
-using Microsoft.Practices.WindowsPhone.Controls;
 using System.IO;
 using System.Net;
 

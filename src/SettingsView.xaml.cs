@@ -1,10 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using Microsoft.Phone.Controls;
-using Microsoft.Phone.Controls.Primitives;
 using System.Windows.Navigation;
 
 namespace ElmeLin

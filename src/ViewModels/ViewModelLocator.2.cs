@@ -4,16 +4,11 @@ namespace ElmeLin.ViewModels
     /// Static cache of view models shared by every locator instance, so XAML-created locators all
     /// bind to the same objects.
     /// </summary>
-    public class ViewModelLocator
+    public partial class ViewModelLocator
     {
         private static MainViewModel _mainViewModel;
         private static TopicViewModel _topicViewModel;
         private static DetailViewModel _detailViewModel;
-
-        public ViewModelLocator()
-        {
-
-        }
 
         #region MainViewModel
 

@@ -1,5 +1,6 @@
 using System;
 using ElmeLin.Services;
+using Unity;
 
 namespace ElmeLin.ViewModels
 {
@@ -7,7 +8,7 @@ namespace ElmeLin.ViewModels
     /// Exposes view models for XAML binding; each property resolves from the container on every
     /// read, so instance sharing depends on how the container registers each type.
     /// </summary>
-    public class ViewModelLocator : IDisposable
+    public partial class ViewModelLocator : IDisposable
     {
         private readonly ContainerLocator containerLocator;
         private bool disposed;
