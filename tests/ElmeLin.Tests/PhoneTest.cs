@@ -1,7 +1,12 @@
 using System.Net;
 using System.Text;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 using ElmeLin.PhoneHost;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
 using ElmeLin.Site;
 using Xunit;
 
@@ -33,6 +38,13 @@ namespace ElmeLin.Tests
         }
 
         protected static void StopSite() => site.Dispose();
+
+        // The site again on the same port, with its data as the data file has it.
+        protected static void ResetSite()
+        {
+            StopSite();
+            StartSite(site.Port);
+        }
 
         protected static App Start(string page)
         {
@@ -67,6 +79,23 @@ namespace ElmeLin.Tests
             WaitUntil(() => app.RootFrame.Content is TPage, typeof(TPage).Name);
             return Ui(() => (TPage)app.RootFrame.Content);
         }
+
+        protected static void TapAppBar(PhoneApplicationPage page, string text)
+            => Ui(() => page.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().Single(b => b.Text == text).Tap());
+
+        // Scrolls the control's vertical bar, whose range goes to 1000, to the offset.
+        protected static void Scroll(DependencyObject control, double offset) => Ui(() =>
+        {
+            var queue = new Queue<DependencyObject>(new[] { control });
+            while (queue.Peek() is not ScrollBar { Orientation: Orientation.Vertical })
+            {
+                var element = queue.Dequeue();
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++) queue.Enqueue(VisualTreeHelper.GetChild(element, i));
+            }
+            var bar = (ScrollBar)queue.Peek();
+            bar.Maximum = 1000;
+            bar.Value = offset;
+        });
 
         sealed class Printed : TextWriter
         {
