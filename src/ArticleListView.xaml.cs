@@ -82,6 +82,16 @@ namespace ElmeLin
             Theme.Apply(this.ApplicationBar);
         }
 
+        /// <summary>
+        /// The details page moves the list's selection for previous and next; only the list that is
+        /// shown opens the details page for a new selection. Loaded subscribes again on return.
+        /// </summary>
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            ViewModel.DetailView -= ViewModel_DetailView;
+            base.OnNavigatedFrom(e);
+        }
+
         private void OnSettings(object sender, EventArgs e)
         {
             ViewModel.SettingsCommand.Execute();
