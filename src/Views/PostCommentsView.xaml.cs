@@ -23,6 +23,11 @@ namespace ElmeLin.Views
                     Dispatcher.BeginInvoke(() => img.Source = (DataContext as PostCommentsViewModel).ValidateImage.ToBitmap());
                 }
             };
+            // The captcha can arrive while the page is still being built, before the handler above.
+            if ((DataContext as PostCommentsViewModel).ValidateImage != null)
+            {
+                img.Source = (DataContext as PostCommentsViewModel).ValidateImage.ToBitmap();
+            }
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
