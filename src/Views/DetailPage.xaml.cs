@@ -60,7 +60,7 @@ namespace ElmeLin.Views
                 GlobalIndicator.Instance.Set("", false, false);
 
                 // Each match is the text before a newline; for "a\r\n\r\nb\n" the matches are
-                // "a\r", "" and "b", giving the paragraphs "a" and "b".
+                // "a\r", "\r" and "b", giving the paragraphs "a" and "b".
                 Regex r = new Regex(@"(.*?)\n", RegexOptions.IgnoreCase);  //set Patern default
 
                 MatchCollection mc = r.Matches(content);
@@ -68,8 +68,8 @@ namespace ElmeLin.Views
                 //获取匹配后的值Count 
                 foreach (Match ma in mc)
                 {
-                    // Empty lines from consecutive newlines make no TextBlock.
-                    if (!string.IsNullOrEmpty(ma.Groups[1].Value))
+                    // Empty lines from consecutive newlines, "\r" alone with CRLF, make no TextBlock.
+                    if (!string.IsNullOrEmpty(ma.Groups[1].Value.Replace("\r", "")))
                     {
                         TextBlock tb = new TextBlock();
                         tb.FontSize = 28;

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
@@ -16,7 +17,13 @@ namespace ElmeLin.Views
 
         private void listArticleDisplay_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-
+            if (listArticleDisplay.SelectedIndex != -1)
+            {
+                // DetailPage reads the article from the shared view model, so it is set before
+                // navigating.
+                ViewModelLocator.DetailViewModelStatic.SelectedArticle = listArticleDisplay.SelectedItem as Models.Article;
+                NavigationService.Navigate(new Uri("/Views/DetailPage.xaml", UriKind.Relative));
+            }
         }
 
         /// <summary>

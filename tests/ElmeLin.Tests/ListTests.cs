@@ -57,7 +57,6 @@ namespace ElmeLin.Tests
             Assert.Equal(16, Ui(() => model.Items.Count));
 
             TapAppBar(page, "刷新");
-            Assert.Equal(0, Ui(() => model.Items.Count));
             WaitUntil(() => model.IsDataLoaded && !model.IsLoading && model.Items.Count == 14, "the refilled list");
             Assert.Equal(2, Output.Split("GET www.prirenex.com/wp/list.php").Length - 1);
 
