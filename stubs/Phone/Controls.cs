@@ -29,8 +29,6 @@ namespace System.Windows.Controls
     {
         public Brush Foreground { get; set; }
         public Brush Background { get; set; }
-        public double FontSize { get; set; }
-        public bool IsEnabled { get; set; } = true;
     }
 
     [ContentProperty("Content")]
@@ -66,7 +64,6 @@ namespace System.Windows.Controls
     {
         public Panel() { Children = new UIElementCollection(this); }
         public UIElementCollection Children { get; }
-        public Brush Background { get; set; }
         internal override IList<DependencyObject> VisualChildren => Children.Cast<DependencyObject>().ToList();
     }
 
@@ -163,8 +160,6 @@ namespace System.Windows.Controls
             root.Children.Add(vertical);
             root.Children.Add(new ScrollBar { Orientation = Orientation.Horizontal });
         }
-
-        public double VerticalOffset => vertical.Value;
 
         public void ScrollToVerticalOffset(double offset) => vertical.Value = offset;
 

@@ -15,7 +15,6 @@ namespace System.Windows.Media
         public override int GetHashCode() => HashCode.Combine(A, R, G, B);
         public static bool operator ==(Color a, Color b) => a.Equals(b);
         public static bool operator !=(Color a, Color b) => !a.Equals(b);
-        public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }
 
     public static class Colors
@@ -25,7 +24,6 @@ namespace System.Windows.Media
         public static Color Red => Color.FromArgb(255, 255, 0, 0);
         public static Color Blue => Color.FromArgb(255, 0, 0, 255);
         public static Color Gray => Color.FromArgb(255, 128, 128, 128);
-        public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
     }
 
     public abstract class Brush : DependencyObject { }

@@ -49,14 +49,11 @@ namespace System.Windows
         protected void Changed([CallerMemberName] string name = null) => PropertyValueChanged?.Invoke(name);
     }
 
-    public enum Visibility { Visible, Collapsed }
-
     public enum TextWrapping { NoWrap, Wrap }
 
     public class UIElement : DependencyObject
     {
         public double Opacity { get; set; } = 1;
-        public Visibility Visibility { get; set; }
     }
 
     public class FrameworkElement : UIElement
@@ -140,7 +137,6 @@ namespace System.Windows
 
     public sealed class Style
     {
-        public Style() { }
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
     }
@@ -151,13 +147,12 @@ namespace System.Windows
         internal Xml.Linq.XElement Template;
     }
 
-    public class ResourceDictionary : IEnumerable
+    public class ResourceDictionary
     {
         readonly Dictionary<object, object> items = new();
         public object this[object key] { get => items.GetValueOrDefault(key); set => items[key] = value; }
         public void Add(object key, object value) => items.Add(key, value);
         public bool Contains(object key) => items.ContainsKey(key);
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs

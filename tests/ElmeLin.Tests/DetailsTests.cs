@@ -61,6 +61,29 @@ namespace ElmeLin.Tests
         }
 
         [Fact]
+        public void WithTheSiteStoppedAnArticleThatIsNotCachedEndsWithAnError()
+        {
+            new IsolatedStorageHelper().DeleteFile("ContentCache/1019.xml");
+            var app = Start("/Views/ArticleListView.xaml");
+            var list = WaitForPage<ArticleListView>(app);
+            WaitUntil(() => ((ArticleListViewModel)list.DataContext).IsDataLoaded, "the list");
+            StopSite();
+            try
+            {
+                Ui(() => list.MainListBox.SelectedIndex = 1);
+                var page = WaitForPage<ArticleDetailsView>(app);
+                var model = Ui(() => (ArticleDetailsViewModel)page.DataContext);
+                WaitUntil(() => model.HasError && !model.IsLoading, "the error");
+                Assert.Empty(Ui(() => model.Content.ToList()));
+                Assert.False(Ui(() => model.AllCommentsLoaded));
+            }
+            finally
+            {
+                StartSite(Site.Port);
+            }
+        }
+
+        [Fact]
         public void CommentsLoadWithTheirCountsAndShowTenThenOneMorePerScroll()
         {
             var (app, list, page, model) = OpenArticle(0);
