@@ -1,5 +1,5 @@
 using System;
-using System.Collections.ObjectModel;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Windows;
@@ -18,21 +18,18 @@ namespace ElmeLin
         {
             var id = SelectedItem.Id;
             var content = Content;
-            var request = _contentRequest = WebRequest.CreateHttp(new Uri(String.Format(CultureInfo.InvariantCulture, ServiceAddress.Content, id)));
-            Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)().Subscribe(response =>
-                Observable.ToObservable(GetParagraphs(response)).ObserveOnDispatcher().Subscribe(paragraph =>
+            _contentRequest = Request(ServiceAddress.Content, id, GetParagraphs, paragraph =>
+            {
+                // GetParagraphs ends with null once every paragraph is read.
+                if (paragraph != null)
                 {
-                    // GetParagraphs ends with null once every paragraph is read.
-                    if (paragraph != null)
-                    {
-                        content.Add(paragraph);
-                        return;
-                    }
-                    IsLoading = false;
-                    StorageHelper.SetItemContentCache(id, content);
-                    RequestAllComments();
-                }, OnRequestFailed),
-                OnRequestFailed);
+                    content.Add(paragraph);
+                    return;
+                }
+                IsLoading = false;
+                StorageHelper.SetItemContentCache(id, content);
+                RequestAllComments();
+            });
         }
 
         /// <summary>
@@ -49,24 +46,33 @@ namespace ElmeLin
         HttpWebRequest RequestComments(string address, int id, LazyCollection<Comment> comments, Action<int> setCount, Action setLoaded)
         {
             comments.ClearAll();
+            return Request(address, id, GetAllComments, item =>
+            {
+                // GetAllComments gives the count first, then the comments, then null.
+                if (item is int)
+                {
+                    setCount((int)item);
+                }
+                else if (item != null)
+                {
+                    comments.AddItem((Comment)item);
+                }
+                else
+                {
+                    setLoaded();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Gets the address for the article and hands each item that parse reads from the answer to
+        /// onItem on the UI thread.
+        /// </summary>
+        HttpWebRequest Request<T>(string address, int id, Func<WebResponse, IEnumerable<T>> parse, Action<T> onItem)
+        {
             var request = WebRequest.CreateHttp(new Uri(String.Format(CultureInfo.InvariantCulture, address, id)));
             Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)().Subscribe(response =>
-                Observable.ToObservable(GetAllComments(response)).ObserveOnDispatcher().Subscribe(item =>
-                {
-                    // GetAllComments gives the count first, then the comments, then null.
-                    if (item is int)
-                    {
-                        setCount((int)item);
-                    }
-                    else if (item != null)
-                    {
-                        comments.AddItem((Comment)item);
-                    }
-                    else
-                    {
-                        setLoaded();
-                    }
-                }, OnRequestFailed),
+                Observable.ToObservable(parse(response)).ObserveOnDispatcher().Subscribe(onItem, OnRequestFailed),
                 OnRequestFailed);
             return request;
         }
