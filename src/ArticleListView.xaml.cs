@@ -25,12 +25,12 @@ namespace ElmeLin
         }
 
         /// <summary>
-        /// Loaded can fire more than once. Sync starts only while no data is loaded, and handlers
-        /// are removed before being added so each stays subscribed once.
+        /// Loaded can fire more than once. Sync starts only while no data is loaded and no sync is
+        /// running, and handlers are removed before being added so each stays subscribed once.
         /// </summary>
         private void ArticleListView_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (!ViewModel.IsDataLoaded)
+            if (!ViewModel.IsDataLoaded && !ViewModel.IsLoading)
             {
                 ViewModel.StartSync();
             }

@@ -20,7 +20,7 @@ namespace ElmeLin
     {
         public event EventHandler DetailView;
 
-        private bool _isLoading = true;
+        private bool _isLoading;
         private bool _isDataLoaded;
         private bool _hasError;
         private int _selectedIndex = -1;
@@ -31,8 +31,8 @@ namespace ElmeLin
             // LazyCollection and their meaning is defined there.
             Items = new LazyCollection<ArticleViewModel>(14, 2);
 
-            // Sync can be retried after a failure even while IsLoading is still true, and is
-            // otherwise blocked until the current load ends.
+            // Sync can be retried after a failure, and is otherwise blocked until the current load
+            // ends.
             StartSyncCommand = new DelegateCommand(() => StartSync(), () => HasError || !IsLoading);
             SettingsCommand = new DelegateCommand(() => NavigationService.Navigate(new Uri("/Views/SettingsView.xaml", UriKind.Relative)), () => !IsLoading);
         }
@@ -136,8 +136,9 @@ namespace ElmeLin
             var request = WebRequest.CreateHttp(new Uri(String.Format(CultureInfo.InvariantCulture, ServiceAddress.List, DateTime.Now.Ticks)));
             request.Method = "GET";
 
-            // The response callback runs off the UI thread; only the per-item handler below is
-            // marshalled to the dispatcher, so the error path dispatches by hand.
+            // The response callback runs off the UI thread; the per-item handler and its error
+            // handler below are marshalled to the dispatcher, so the request's error path
+            // dispatches by hand.
             Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)().Subscribe(response =>
                 {
                     GetItems(response).ToObservable().ObserveOnDispatcher().Subscribe(line =>
@@ -160,21 +161,25 @@ namespace ElmeLin
                             return;
                         }
                         this.Items.AddItem(line);
-                    });
+                    }, OnException);
                 }, ex =>
                 {
                     var wex = ex as WebException;
-                    // Timeouts are dropped silently: no error flag, no message, and IsLoading
-                    // stays true, so only a HasError-free state can be recovered by sync after a
-                    // non-timeout failure.
+                    // A timeout sets the failed state without the message; any other failure
+                    // also says so.
                     if (wex == null || wex.Status != WebExceptionStatus.Timeout)
                     {
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
                             this.HasError = true;
                             IsLoading = false;
+                            SettingsCommand.RaiseCanExecuteChanged();
                             MessageBox.Show("网络连接失败，稍后请重试.");
                         });
+                    }
+                    else
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() => OnException(ex));
                     }
                 }, () => { });
         }
@@ -190,8 +195,8 @@ namespace ElmeLin
             {
                 var line = reader.ReadLine();
 
-                // A non-numeric first line throws here during enumeration, inside the dispatcher
-                // subscription rather than the request's error handler.
+                // A non-numeric first line throws here during enumeration, and the dispatcher
+                // subscription's error handler sets the failed state.
                 Count = int.Parse(line);
 
                 while (true)
@@ -206,8 +211,8 @@ namespace ElmeLin
                     var row = line.Split('\t');
                     var article = new ArticleViewModel();
 
-                    // Rows with fewer than five fields or a non-numeric id throw and stop the rest
-                    // of the list.
+                    // Rows with fewer than five fields or a non-numeric id throw, stop the rest of
+                    // the list and set the failed state.
                     article.Id = int.Parse(row[0]);
                     article.Title = row[1];
 
@@ -243,14 +248,15 @@ namespace ElmeLin
         }
 
         /// <summary>
-        /// Sets the same failed state as the request's error path, without the message box.
+        /// Sets the same failed state as the request's error path, without the message box, for a
+        /// body that fails to read or parse and for a timeout.
         /// </summary>
         private void OnException(Exception ex)
         {
-            StartSyncCommand.RaiseCanExecuteChanged();
-            SettingsCommand.RaiseCanExecuteChanged();
             IsLoading = false;
             HasError = true;
+            StartSyncCommand.RaiseCanExecuteChanged();
+            SettingsCommand.RaiseCanExecuteChanged();
         }
 
         public override void IsBeingDeactivated()

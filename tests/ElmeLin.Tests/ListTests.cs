@@ -11,9 +11,11 @@ namespace ElmeLin.Tests
         {
             var page = WaitForPage<ArticleListView>(app);
             var model = Ui(() => (ArticleListViewModel)page.DataContext);
-            WaitUntil(() => !model.IsLoading, "the list");
+            WaitUntil(() => model.IsDataLoaded && !model.IsLoading, "the list");
             return (page, model);
         }
+
+        static int ListRequests() => Output.Split("GET www.prirenex.com/wp/list.php").Length - 1;
 
 
         [Fact]
@@ -58,13 +60,24 @@ namespace ElmeLin.Tests
 
             TapAppBar(page, "刷新");
             WaitUntil(() => model.IsDataLoaded && !model.IsLoading && model.Items.Count == 14, "the refilled list");
-            Assert.Equal(2, Output.Split("GET www.prirenex.com/wp/list.php").Length - 1);
+            Assert.Equal(2, ListRequests());
 
             TapAppBar(page, "评价");
             Assert.Contains("MarketplaceReviewTask", Output);
 
             TapAppBar(page, "设置");
             WaitForPage<SettingsView>(app);
+        }
+
+        [Fact]
+        public void TheListLoadedAgainWhileItsFirstSyncRunsStartsNoSecondSync()
+        {
+            var app = Start("/Views/ArticleListView.xaml");
+            // Runs once the page is shown, so a second Loaded follows the first before any answer.
+            Ui(() => System.Windows.Deployment.Current.Dispatcher.BeginInvoke(((ArticleListView)app.RootFrame.Content).RaiseLoaded));
+            var (page, model) = OpenList(app);
+            Assert.Equal(1, ListRequests());
+            Assert.Equal(Site.Data.Articles.Count, Ui(() => model.Items.RealItems.Count));
         }
 
         [Fact]
@@ -104,7 +117,7 @@ namespace ElmeLin.Tests
         }
 
         [Fact]
-        public void ABadRowStopsTheList()
+        public void ABadRowStopsTheListWithAnError()
         {
             ResetSite();
             Site.Data.Articles.Single(a => a.Id == 1013).Title = "坏\n行";
@@ -113,11 +126,13 @@ namespace ElmeLin.Tests
                 var app = Start("/Views/ArticleListView.xaml");
                 var page = WaitForPage<ArticleListView>(app);
                 var model = Ui(() => (ArticleListViewModel)page.DataContext);
-                WaitForOutput("Unhandled exception: ");
+                WaitUntil(() => model.HasError && !model.IsLoading, "the error");
 
                 Assert.Equal(Enumerable.Range(1014, 7).Reverse(), Ui(() => model.Items.RealItems.Select(i => i.Id).ToList()));
                 Assert.Empty(Ui(() => model.Items.ToList()));
                 Assert.False(Ui(() => model.IsDataLoaded));
+                Assert.True(Ui(() => model.StartSyncCommand.CanExecute() && model.SettingsCommand.CanExecute()));
+                Assert.DoesNotContain("Unhandled exception", Output);
             }
             finally
             {

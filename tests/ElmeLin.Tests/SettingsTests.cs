@@ -26,7 +26,7 @@ namespace ElmeLin.Tests
         {
             var app = Start("/Views/ArticleListView.xaml");
             var list = WaitForPage<ArticleListView>(app);
-            WaitUntil(() => !((ArticleListViewModel)list.DataContext).IsLoading, "the list");
+            WaitUntil(() => ((ArticleListViewModel)list.DataContext).IsDataLoaded, "the list");
             TapAppBar(list, "设置");
             var page = WaitForPage<SettingsView>(app);
             try
