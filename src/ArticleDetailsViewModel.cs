@@ -450,9 +450,7 @@ namespace ElmeLin
                             else { System.Windows.MessageBox.Show("你已经投过票了"); }
                         });
                 },
-                ex =>
-                {
-                },
+                ex => OnVoteFailed(),
                 () => { }
                 );
         }
@@ -483,11 +481,21 @@ namespace ElmeLin
                         }
                         );
                 },
-                ex =>
-                {
-                },
+                ex => OnVoteFailed(),
                 () => { }
                 );
+        }
+
+        /// <summary>
+        /// A vote that gets no answer ends the loading and says so on the UI thread.
+        /// </summary>
+        void OnVoteFailed()
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                IsLoading = false;
+                System.Windows.MessageBox.Show("网络连接失败，稍后请重试.");
+            });
         }
 
         #endregion
@@ -509,23 +517,23 @@ namespace ElmeLin
                     IsNext = false,
                     Complete = () =>
                     {
+                        // IsNavigating is cleared whether or not the move is applied, so the
+                        // command refresh below sees navigation as finished.
+                        IsNavigating = false;
                         // The move is applied only if the selection is still where it was when the
                         // transition began, so a selection changed elsewhere during the animation
                         // is not stepped again.
                         if (oldIndex == this.ArticleListViewModel.SelectedIndex)
                         {
-                            // IsNavigating is cleared before the index changes so the command
-                            // refresh below sees navigation as finished.
-                            IsNavigating = false;
                             this.ArticleListViewModel.SelectedIndex--;
-                            PrevCommand.RaiseCanExecuteChanged();
-                            NextCommand.RaiseCanExecuteChanged();
                             // The loaded flags are reset so both comment lists count as not loaded
                             // for the new article.
                             HotCommentsLoaded = false;
                             AllCommentsLoaded = false;
                             RequestContent();
                         }
+                        PrevCommand.RaiseCanExecuteChanged();
+                        NextCommand.RaiseCanExecuteChanged();
                     }
                 });
             }
@@ -559,16 +567,16 @@ namespace ElmeLin
                     IsNext = true,
                     Complete = () =>
                     {
+                        IsNavigating = false;
                         if (oldIndex == this.ArticleListViewModel.SelectedIndex)
                         {
-                            IsNavigating = false;
                             this.ArticleListViewModel.SelectedIndex++;
-                            PrevCommand.RaiseCanExecuteChanged();
-                            NextCommand.RaiseCanExecuteChanged();
                             HotCommentsLoaded = false;
                             AllCommentsLoaded = false;
                             RequestContent();
                         }
+                        PrevCommand.RaiseCanExecuteChanged();
+                        NextCommand.RaiseCanExecuteChanged();
                     }
                 });
             }

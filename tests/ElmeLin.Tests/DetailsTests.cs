@@ -128,6 +128,20 @@ namespace ElmeLin.Tests
             WaitUntil(() => Count(Output, "你已经投过票了") == 2, "the second refusal");
             Assert.Equal(("4", "3"), Ui(() => (first.Up, second.Down)));
             Assert.False(Ui(() => model.IsLoading));
+
+            StopSite();
+            try
+            {
+                Ui(() => first.UpCommand.Execute(null));
+                WaitUntil(() => Count(Output, "网络连接失败") == 1 && !model.IsLoading, "the failed up vote");
+                Ui(() => second.DownCommand.Execute(null));
+                WaitUntil(() => Count(Output, "网络连接失败") == 2 && !model.IsLoading, "the failed down vote");
+                Assert.True(Ui(() => model.ShareCommand.CanExecute()));
+            }
+            finally
+            {
+                StartSite(Site.Port);
+            }
         }
 
         [Fact]
@@ -145,6 +159,15 @@ namespace ElmeLin.Tests
             WaitUntil(() => model.Title == listModel.Items[13].Title && model.AllCommentsLoaded && !model.IsLoading, "the previous article");
             Ui(() => page.PivotView.SelectedIndex = 2);
             WaitUntil(() => model.AllComments.Count == model.AllCommentsCount, "its comments");
+
+            // A selection moved elsewhere during the slide is not stepped again, and the commands stay on.
+            foreach (var (command, moved) in new[] { (model.PrevCommand, 12), (model.NextCommand, 13) })
+            {
+                Ui(() => { command.Execute(); listModel.SelectedIndex = moved; });
+                WaitUntil(() => !model.IsNavigating, "the slide");
+                Assert.Equal(moved, Ui(() => listModel.SelectedIndex));
+                Assert.True(Ui(() => model.PrevCommand.CanExecute() && model.NextCommand.CanExecute()));
+            }
 
             Ui(() => app.RootFrame.PressBackKey());
             WaitForPage<ArticleListView>(app);
