@@ -243,13 +243,14 @@ namespace ElmeLin
                     else
                     {
                         MessageBox.Show("发送失败，错误码：" + data);
+                        IsLoading = false;
                     }
                 },
                     (ex) =>
                     {
-                        // Only the error path clears IsLoading; after a non-"5" reply the flag
-                        // stays set and the command stays disabled.
-                        IsLoading = false;
+                        // A post that gets no answer says so and clears IsLoading, as a refused
+                        // one does, so the command is enabled again.
+                        OnException(ex);
                     });
             // Set after subscribing but on the calling thread, so it takes effect before the
             // dispatcher can run any callback.
@@ -303,12 +304,21 @@ namespace ElmeLin
 
             request.Method = "GET";
             request.CookieContainer = Cookie;
-            // The callback runs off the UI thread; ValidateImage is assigned from there.
+            // The callback runs off the UI thread; ValidateImage is assigned on the dispatcher.
             request.BeginGetResponse(
                 (ac) =>
                 {
                     MemoryStream ms = new MemoryStream();
-                    Stream s = request.EndGetResponse(ac).GetResponseStream();
+                    Stream s;
+                    try
+                    {
+                        s = request.EndGetResponse(ac).GetResponseStream();
+                    }
+                    catch (WebException)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() => MessageBox.Show("网络连接失败，稍后请重试."));
+                        return;
+                    }
                     using (BinaryReader b = new BinaryReader(s))
                     {
                         byte[] data = new byte[1024];
@@ -331,7 +341,7 @@ namespace ElmeLin
                     ExtendedImage image = new ExtendedImage();
                     GifDecoder decoder = new GifDecoder();
                     decoder.Decode(image, ms);
-                    ValidateImage = image;
+                    Deployment.Current.Dispatcher.BeginInvoke(() => ValidateImage = image);
                 }, request);
         }
     }

@@ -29,12 +29,13 @@ namespace ElmeLin
 
         /// <summary>
         /// Back is cancelled so the turnstile-out can play first. GoBack runs only when the
-        /// animation completes.
+        /// animation completes; a back press while it plays waits for it.
         /// </summary>
         protected override void OnBackKeyPress(CancelEventArgs e)
         {
             e.Cancel = true;
             base.OnBackKeyPress(e);
+            if (transition != null) return;
             var t = new TurnstileTransition() { Mode = TurnstileTransitionMode.BackwardOut };
             transition = t.GetTransition(this);
             transition.Completed += (s, args) => this.NavigationService.GoBack();

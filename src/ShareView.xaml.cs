@@ -33,12 +33,13 @@ namespace ElmeLin
             // The default back navigation is cancelled so the turnstile animation can play first.
             e.Cancel = true;
             base.OnBackKeyPress(e);
+            if (transition != null) return;
             transition = new TurnstileTransition()
             {
                 Mode = TurnstileTransitionMode.BackwardOut
             }.GetTransition(this);
             // Navigation back happens only once the animation finishes; a second back press before
-            // then starts another transition.
+            // then waits for it.
             transition.Completed += (b, c) =>
             {
                 NavigationService.GoBack();

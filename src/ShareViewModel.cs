@@ -87,6 +87,8 @@ namespace ElmeLin
                 {
                     _isLoading = value;
                     RaisePropertyChanged(() => IsLoading);
+                    PostCommand.RaiseCanExecuteChanged();
+                    CancelCommand.RaiseCanExecuteChanged();
                 }
             }
         }

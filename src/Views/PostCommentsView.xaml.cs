@@ -18,16 +18,10 @@ namespace ElmeLin.Views
             {
                 if (e.PropertyName == "ValidateImage")
                 {
-                    // Property changes may arrive off the UI thread, so the image source is set
-                    // through the dispatcher.
+                    // The image source is set through the dispatcher, after the change is handled.
                     Dispatcher.BeginInvoke(() => img.Source = (DataContext as PostCommentsViewModel).ValidateImage.ToBitmap());
                 }
             };
-            // The captcha can arrive while the page is still being built, before the handler above.
-            if ((DataContext as PostCommentsViewModel).ValidateImage != null)
-            {
-                img.Source = (DataContext as PostCommentsViewModel).ValidateImage.ToBitmap();
-            }
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
@@ -45,9 +39,10 @@ namespace ElmeLin.Views
         protected override void OnBackKeyPress(CancelEventArgs e)
         {
             // Back navigation is cancelled so the turnstile animation can play first; GoBack runs
-            // once it completes.
+            // once it completes, and a back press while it plays waits for it.
             e.Cancel = true;
             base.OnBackKeyPress(e);
+            if (transition != null) return;
             transition = new TurnstileTransition { Mode = TurnstileTransitionMode.BackwardOut }.GetTransition(this);
             transition.Completed += (b, c) => NavigationService.GoBack();
             transition.Begin();

@@ -59,7 +59,7 @@ namespace ElmeLin.Tests
         }
 
         [Fact]
-        public void WithAWrongCodeThePostFailsWithTheSitesErrorCode()
+        public void WithAWrongCodeThePostFailsWithTheSitesErrorCodeAndCanBeSentAgain()
         {
             var (app, list, page, post) = OpenPostComments(3);
             var comments = Site.Data.Articles.Single(a => a.Id == 1017).Comments.Count;
@@ -72,6 +72,39 @@ namespace ElmeLin.Tests
             WaitForOutput("MessageBox: 发送失败，错误码：2");
             Assert.Equal(comments, Site.Data.Articles.Single(a => a.Id == 1017).Comments.Count);
             Assert.Same(page, Ui(() => app.RootFrame.Content));
+            Assert.True(Ui(() => post.PostCommand.CanExecute()));
+
+            // Two back presses while the page turns away go back one page.
+            Ui(() => { app.RootFrame.PressBackKey(); app.RootFrame.PressBackKey(); });
+            WaitForPage<ArticleDetailsView>(app);
+            Assert.IsType<ArticleDetailsView>(Ui(() => app.RootFrame.Content));
+        }
+
+        [Fact]
+        public void WithTheSiteStoppedTheCaptchaAndThePostSaySo()
+        {
+            var (app, list, page, post) = OpenPostComments(4);
+            StopSite();
+            try
+            {
+                Ui(() =>
+                {
+                    post.Validate = Site.LastCaptcha;
+                    post.Comments = "好";
+                    post.PostCommand.Execute();
+                });
+                WaitUntil(() => Output.Contains("MessageBox: 发送失败\n") && post.PostCommand.CanExecute(), "the failed post");
+
+                Ui(() => app.RootFrame.PressBackKey());
+                var details = WaitForPage<ArticleDetailsView>(app);
+                Ui(() => ((ArticleDetailsViewModel)details.DataContext).CommentCommand.Execute());
+                WaitForPage<Views.PostCommentsView>(app);
+                WaitForOutput("MessageBox: 网络连接失败，稍后请重试.");
+            }
+            finally
+            {
+                StartSite(Site.Port);
+            }
         }
     }
 }

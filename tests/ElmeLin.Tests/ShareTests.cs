@@ -38,22 +38,32 @@ namespace ElmeLin.Tests
         }
 
         [Fact]
-        public void AWrongPasswordFailsAndCancelGoesBack()
+        public void AWrongPasswordFailsAndCancelOrBackGoesBack()
         {
             var (app, page, share) = OpenShare();
             var statuses = Site.Data.Statuses.Count;
+            var changes = new List<bool>();
             Ui(() =>
             {
+                share.PostCommand.CanExecuteChanged += (s, e) => changes.Add(share.PostCommand.CanExecute());
                 share.Username = "tester";
                 share.Password = "wrong";
                 share.PostCommand.Execute();
             });
             WaitForOutput("MessageBox: 发送失败");
             Assert.False(Ui(() => share.IsLoading));
+            Assert.Equal(new[] { false, true }, changes);
             Assert.Equal(statuses, Site.Data.Statuses.Count);
 
             Ui(() => share.CancelCommand.Execute());
+            var details = WaitForPage<ArticleDetailsView>(app);
+
+            // Two back presses while the page turns away go back one page.
+            Ui(() => ((ArticleDetailsViewModel)details.DataContext).ShareCommand.Execute());
+            WaitForPage<ShareViewPage>(app);
+            Ui(() => { app.RootFrame.PressBackKey(); app.RootFrame.PressBackKey(); });
             WaitForPage<ArticleDetailsView>(app);
+            Assert.Same(details, Ui(() => app.RootFrame.Content));
         }
     }
 }
