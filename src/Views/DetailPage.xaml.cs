@@ -59,16 +59,16 @@ namespace ElmeLin.Views
 
                 GlobalIndicator.Instance.Set("", false, false);
 
-                // Each match is the text before a newline; for "a\r\n\r\nb\n" the matches are
-                // "a\r", "\r" and "b", giving the paragraphs "a" and "b".
-                Regex r = new Regex(@"(.*?)\n", RegexOptions.IgnoreCase);  //set Patern default
+                // Each match is the text before a newline or the end; for "a\r\n\r\nb" the matches
+                // are "a\r", "\r", "b" and "", giving the paragraphs "a" and "b".
+                Regex r = new Regex(@"(.*?)(\n|$)", RegexOptions.IgnoreCase);  //set Patern default
 
                 MatchCollection mc = r.Matches(content);
 
                 //获取匹配后的值Count 
                 foreach (Match ma in mc)
                 {
-                    // Empty lines from consecutive newlines, "\r" alone with CRLF, make no TextBlock.
+                    // Empty lines from consecutive newlines, "\r" alone with CRLF, or the end make no TextBlock.
                     if (!string.IsNullOrEmpty(ma.Groups[1].Value.Replace("\r", "")))
                     {
                         TextBlock tb = new TextBlock();

@@ -120,6 +120,7 @@ public sealed class SiteServer : IDisposable
             if (a == null) return NotFound;
             var ps = a.Paragraphs.Where(x => !x.StartsWith("I\t")).Select(x => $"<p>{E(x.StartsWith("B\t") ? x[2..] : x)}\r\n</p>\r\n").ToList();
             if (ps.Count > 0) ps.Insert(1, "<p>&nbsp;\r\n</p>\r\n");
+            if (ps.Count > 0) ps[^1] = ps[^1].Replace("\r\n</p>", "</p>");
             return Html(a.Title, $"<h1>{E(a.Title)}</h1>\r\n<div id=\"news_content\">\r\n{string.Concat(ps)}</div>");
         }
         if (p.StartsWith("/images/")) return Picture(p);
