@@ -29,9 +29,10 @@ namespace ElmeLin.Views
         /// </summary>
         private void GetArticleContent()
         {
-            // An article whose Content is already set is not downloaded again.
-            if (!string.IsNullOrEmpty(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Content)) return;
+            // An article whose Content is already set and shown on this page is not downloaded again.
+            if (!string.IsNullOrEmpty(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Content) && sPanelContent.Children.Count > 0) return;
 
+            Models.Article article = ViewModelLocator.DetailViewModelStatic.SelectedArticle;
             HtmlWeb hw = new HtmlWeb();
             hw.LoadAsync(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Page, new Gb2312Encoding());
 
@@ -56,6 +57,7 @@ namespace ElmeLin.Views
                 {
                     content += link.InnerText.Replace("&nbsp;", "");
                 }
+                article.Content = content;
 
                 GlobalIndicator.Instance.Set("", false, false);
 

@@ -66,7 +66,20 @@ namespace ElmeLin.Tests
         {
             var (app, page, model) = OpenFrontPage();
             Tap(page.listArticleDisplay, 0);
-            Assert.Equal(Texts(Site.Data.Articles.Single(a => a.Id == 1020)), ArticleTexts(app));
+            var texts = Texts(Site.Data.Articles.Single(a => a.Id == 1020)).ToList();
+            Assert.Equal(texts, ArticleTexts(app));
+
+            // Back to the article page from a page opened over it, and again from the front page.
+            Ui(() => app.RootFrame.Navigate(new Uri("/Views/MainPage.xaml", UriKind.Relative)));
+            WaitForPage<MainPage>(app);
+            Ui(() => app.RootFrame.PressBackKey());
+            WaitForPage<DetailPage>(app);
+            WaitUntil(() => !GlobalIndicatorBusy(), "the article page");
+            Assert.Equal(texts, ArticleTexts(app));
+            Ui(() => app.RootFrame.PressBackKey());
+            WaitForPage<MainPage>(app);
+            Tap(page.listArticleDisplay, 0);
+            Assert.Equal(texts, ArticleTexts(app));
 
             Ui(() => app.RootFrame.PressBackKey());
             WaitForPage<MainPage>(app);
