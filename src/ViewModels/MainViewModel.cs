@@ -113,7 +113,7 @@ namespace ElmeLin.ViewModels
             // asynchronously later.
             GlobalIndicator.Instance.Set("", true, true);
 
-            htmlWeb.LoadCompleted += (s, e) =>
+            htmlWeb.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
             {
                 // A null document means the download failed; only the busy indicator is cleared
                 // and the lists stay as they were.
@@ -125,15 +125,14 @@ namespace ElmeLin.ViewModels
                     return; 
                 }
 
-                // Properties are set from the load callback's thread, so bound views get
-                // PropertyChanged from there.
+                // Properties are set on the UI thread, so bound views get PropertyChanged there.
                 ArticleDisplay = HtmlParser.ParseArticles(e);
                 RecommendArticles = HtmlParser.ParseRecommendArticles(e);
 
                 GetTopics();
 
                 GlobalIndicator.Instance.Set("", false, false);
-            };
+            });
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace ElmeLin.ViewModels
             hw.LoadAsync(SelectedTopic.Page, new Gb2312Encoding());
            
             GlobalIndicator.Instance.Set("", true, true);
-            hw.LoadCompleted += (s, e) =>
+            hw.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
             {
                 // A null document hides the indicator, posted to the UI thread, and leaves the
                 // list unchanged.
@@ -61,7 +61,7 @@ namespace ElmeLin.ViewModels
 
                 ArticleDisplay= HtmlParser.ParseArticles(e);
                 GlobalIndicator.Instance.Set("", false, false);
-            };
+            });
         }
     }
    

@@ -37,7 +37,7 @@ namespace ElmeLin.Views
             hw.LoadAsync(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Page, new Gb2312Encoding());
 
             GlobalIndicator.Instance.Set("", true, true);
-            hw.LoadCompleted += (s, e) =>
+            hw.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
             {
                 if (e.Document == null)
                 {
@@ -85,7 +85,7 @@ namespace ElmeLin.Views
                         sPanelContent.Children.Add(tb);
                     }
                 }
-            };
+            });
 
            
         }
