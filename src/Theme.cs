@@ -259,7 +259,7 @@ namespace ElmeLin
                 }
                 else
                 {
-                    frame.Foreground = new SolidColorBrush(Colors.Red);
+                    frame.Foreground = new SolidColorBrush(Colors.White);
                     frame.Background = new SolidColorBrush(Colors.Black);
                 }
             }
@@ -381,7 +381,7 @@ namespace ElmeLin
                 }
                 else
                 {
-                    frame.Foreground = new SolidColorBrush(Colors.Red);
+                    frame.Foreground = new SolidColorBrush(Colors.White);
                     frame.Background = new SolidColorBrush(Colors.Black);
                 }
             }

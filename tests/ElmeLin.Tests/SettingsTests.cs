@@ -77,6 +77,13 @@ namespace ElmeLin.Tests
             var app = Start("/Views/ArticleListView.xaml");
             Assert.Equal("Black", Ui(() => Theme.Instance.SelectedColorTheme.Name));
             Assert.Equal(Colors.Black, Brush(app, "PhoneBackgroundBrush"));
+
+            // The frame's text is white on black, as the page shown applies it and as the theme does.
+            WaitForPage<ArticleListView>(app);
+            Color Foreground() => Ui(() => ((SolidColorBrush)app.RootFrame.Foreground).Color);
+            Assert.Equal(Colors.White, Foreground());
+            Ui(() => { app.RootFrame.Foreground = null; Theme.Instance.Apply(); });
+            Assert.Equal(Colors.White, Foreground());
         }
 
         [Fact]
