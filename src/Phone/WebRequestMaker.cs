@@ -16,8 +16,8 @@ namespace ElmeLin.Phone
         public NetworkStatusProvider NetworkStatusProvider { get; set; }
         public static CookieContainer MyCookieContainer = new CookieContainer();
         /// <summary>
-        /// One static request field is shared by all calls, so starting a second request while one
-        /// is pending makes the first one's callbacks and timeout read the newer request.
+        /// The latest request; each call's callbacks and timeout keep to the request that call
+        /// started, so a second request while one is pending leaves the first one's alone.
         /// </summary>
         public static HttpWebRequest HttpWebRequest;
         public static WebRequestMaker RequestInstance
@@ -41,7 +41,7 @@ namespace ElmeLin.Phone
             // Per-call flags decide which of the response callback and the timer reports first;
             // the other then stays silent.
             RequestState state = new RequestState();
-            HttpWebRequest = (HttpWebRequest)HttpWebRequest.Create(requestUri);
+            HttpWebRequest request = HttpWebRequest = (HttpWebRequest)HttpWebRequest.Create(requestUri);
             // A mobile browser agent is sent, which may make the server return its mobile layout.
             HttpWebRequest.UserAgent = "Mozilla/5.0 (iPhone; U; CPU like Mac OS X; en) AppleWebKit/420+ (KHTML, like Gecko) Version/3.0 Mobile/1A543a Safari/419.3";
             HttpWebRequest.Method = "GET";
@@ -51,7 +51,7 @@ namespace ElmeLin.Phone
                     {
                         // No response means the request was aborted, typically by the timeout
                         // below, which has already reported failure.
-                        if (!HttpWebRequest.HaveResponse)
+                        if (!request.HaveResponse)
                         {
                             if (!state.WasFailureOrCompleteInvoked)
                             {
@@ -63,7 +63,7 @@ namespace ElmeLin.Phone
 
                         try
                         {
-                            WebResponse response = HttpWebRequest.EndGetResponse(result);
+                            WebResponse response = request.EndGetResponse(result);
                             Stream stream = response.GetResponseStream();
                             if (stream.CanRead)
                             {
@@ -96,9 +96,9 @@ namespace ElmeLin.Phone
             // it fires with no response yet, the request is aborted and failure reported once.
             DispatcherTimerHelper.On(timeout, () =>
                                                   {
-                                                      if (!HttpWebRequest.HaveResponse && !state.WasFailureOrCompleteInvoked)
+                                                      if (!request.HaveResponse && !state.WasFailureOrCompleteInvoked)
                                                       {
-                                                          HttpWebRequest.Abort();
+                                                          request.Abort();
                                                           state.WasFailureInvoked = true;
                                                           onTimeoutOrFailed();
                                                       }
@@ -120,7 +120,7 @@ namespace ElmeLin.Phone
                 return;
             }
             RequestState state = new RequestState();
-            HttpWebRequest = (HttpWebRequest)HttpWebRequest.Create(requestUri);
+            HttpWebRequest request = HttpWebRequest = (HttpWebRequest)HttpWebRequest.Create(requestUri);
             HttpWebRequest.Method = "POST";
             HttpWebRequest.ContentType = "application/x-www-form-urlencoded";
             HttpWebRequest.UserAgent = "Mozilla/5.0 (Windows NT 6.1; rv:9.0.1) Gecko/20100101 Firefox/9.0.1";
@@ -131,19 +131,31 @@ namespace ElmeLin.Phone
                 new AsyncCallback(asynchronousResult =>
                 {
                     IAsyncResult result = asynchronousResult;
-                    // EndGetRequestStream is outside any try, so a failure opening the body stream
-                    // raises on the callback thread instead of calling onTimeoutOrTechFail.
-                    Stream postStream = HttpWebRequest.EndGetRequestStream(result);
-                    var streamWriter = new StreamWriter(postStream);
-                    streamWriter.Write(postStr);
-                    streamWriter.Close();
+                    // A failure opening or writing the body stream, as after the timeout's abort,
+                    // reports failure once, as the response's failures do.
+                    try
+                    {
+                        Stream postStream = request.EndGetRequestStream(result);
+                        var streamWriter = new StreamWriter(postStream);
+                        streamWriter.Write(postStr);
+                        streamWriter.Close();
+                    }
+                    catch (Exception)
+                    {
+                        if (!state.WasFailureOrCompleteInvoked)
+                        {
+                            onTimeoutOrTechFail();
+                        }
+                        state.WasFailureInvoked = true;
+                        return;
+                    }
 
 
                     //发起实际请求
-                    HttpWebRequest.BeginGetResponse(
+                    request.BeginGetResponse(
                     resultBeginGetResponse =>
                     {
-                        if (!HttpWebRequest.HaveResponse)
+                        if (!request.HaveResponse)
                         {
                             if (!state.WasFailureOrCompleteInvoked)
                             {
@@ -155,7 +167,7 @@ namespace ElmeLin.Phone
 
                         try
                         {
-                            WebResponse response = HttpWebRequest.EndGetResponse(resultBeginGetResponse);
+                            WebResponse response = request.EndGetResponse(resultBeginGetResponse);
                             Stream stream = response.GetResponseStream();
                             if (stream.CanRead)
                             {
@@ -192,9 +204,9 @@ namespace ElmeLin.Phone
             // too.
             DispatcherTimerHelper.On(timeout, () =>
             {
-                if (!HttpWebRequest.HaveResponse && !state.WasFailureOrCompleteInvoked)
+                if (!request.HaveResponse && !state.WasFailureOrCompleteInvoked)
                 {
-                    HttpWebRequest.Abort();
+                    request.Abort();
                     state.WasFailureInvoked = true;
                     onTimeoutOrTechFail();
                 }
