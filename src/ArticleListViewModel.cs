@@ -165,22 +165,16 @@ namespace ElmeLin
                 }, ex =>
                 {
                     var wex = ex as WebException;
-                    // A timeout sets the failed state without the message; any other failure
-                    // also says so.
-                    if (wex == null || wex.Status != WebExceptionStatus.Timeout)
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        OnException(ex);
+                        // A timeout sets the failed state without the message; any other failure
+                        // also says so.
+                        if (wex == null || wex.Status != WebExceptionStatus.Timeout)
                         {
-                            this.HasError = true;
-                            IsLoading = false;
-                            SettingsCommand.RaiseCanExecuteChanged();
                             MessageBox.Show("网络连接失败，稍后请重试.");
-                        });
-                    }
-                    else
-                    {
-                        Deployment.Current.Dispatcher.BeginInvoke(() => OnException(ex));
-                    }
+                        }
+                    });
                 }, () => { });
         }
 
@@ -248,8 +242,8 @@ namespace ElmeLin
         }
 
         /// <summary>
-        /// Sets the same failed state as the request's error path, without the message box, for a
-        /// body that fails to read or parse and for a timeout.
+        /// Sets the failed state, without the message box, for a request or a body that fails; the
+        /// request's error path adds the message for a failure other than a timeout.
         /// </summary>
         private void OnException(Exception ex)
         {
