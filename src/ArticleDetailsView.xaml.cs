@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 
 namespace ElmeLin
@@ -25,7 +26,7 @@ namespace ElmeLin
 
             // DataContext must already hold an ArticleDetailsViewModel once InitializeComponent
             // returns; otherwise ViewModel is null and this subscription throws.
-            ViewModel.BeginTransition += new EventHandler<TransitionEventArgs>(ViewModel_BeginTransition);
+            ViewModel.BeginTransition += ViewModel_BeginTransition;
         }
 
         /// <summary>
@@ -79,7 +80,7 @@ namespace ElmeLin
             }
         }
         
-        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             // A turnstile-out left from leaving this page is stopped before the page is shown
             // again.
@@ -91,7 +92,7 @@ namespace ElmeLin
             base.OnNavigatedTo(e);
             // Only on return from another page are the theme and image setting read again. If
             // ShowImage is on, copying ImageUrl into Image fills in each content item's picture.
-            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
+            if (e.NavigationMode == NavigationMode.Back)
             {
                 Theme.Apply(this.ApplicationBar);
                 if (Theme.Instance.ShowImage)
@@ -105,12 +106,12 @@ namespace ElmeLin
         }
 
 
-        protected override void OnNavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e)
+        protected override void OnNavigatingFrom(NavigatingCancelEventArgs e)
         {
             base.OnNavigatingFrom(e);
             var t = new TurnstileTransition()
                         {
-                            Mode = (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
+                            Mode = (e.NavigationMode == NavigationMode.Back)
                                        ? TurnstileTransitionMode.BackwardOut
                                        : TurnstileTransitionMode.ForwardOut
                         };
@@ -140,7 +141,7 @@ namespace ElmeLin
                                             this.ScrollViewer.ScrollToVerticalOffset(0);
                                             this.HotCommentsScrollViewer.ScrollToVerticalOffset(0);
                                             this.AllCommentsScrollViewer.ScrollToVerticalOffset(0);
-                                            var t1 =
+                                            var slideIn =
                                                 new SlideTransition()
                                                     {
                                                         Mode =
@@ -148,9 +149,9 @@ namespace ElmeLin
                                                                 ? SlideTransitionMode.SlideLeftFadeIn
                                                                 : SlideTransitionMode.SlideRightFadeIn
                                                     };
-                                            ITransition t2 = t1.GetTransition(this);
-                                            t2.Completed += (x, ac) => t2.Stop();
-                                            t2.Begin();
+                                            ITransition slideInTransition = slideIn.GetTransition(this);
+                                            slideInTransition.Completed += (x, ac) => slideInTransition.Stop();
+                                            slideInTransition.Begin();
                                         };
             transition.Begin();
         }

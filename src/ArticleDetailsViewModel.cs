@@ -1,10 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Reactive;
+using Microsoft.Phone.Tasks;
+using Microsoft.Practices.Prism.Commands;
+using Microsoft.Practices.WindowsPhone;
+using ElmeLin.Infrastructure;
 using ElmeLin.ViewModels;
 using System.Windows.Navigation;
 
@@ -23,16 +31,16 @@ namespace ElmeLin
 
         public ArticleListViewModel ArticleListViewModel { get; set; }
 
-        public ArticleDetailsViewModel(ArticleListViewModel listViewModel, Microsoft.Practices.WindowsPhone.INavigationService navigationService)
+        public ArticleDetailsViewModel(ArticleListViewModel listViewModel, INavigationService navigationService)
             : base(navigationService)
         {
             this.ArticleListViewModel = listViewModel;
 
             // Both comment lists use the same constructor arguments; the meaning of 10 and 1 lies
             // in LazyCollection.
-            HotComments = new Infrastructure.LazyCollection<Comment>(10, 1);
-            AllComments = new Infrastructure.LazyCollection<Comment>(10, 1);
-            ShareCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(
+            HotComments = new LazyCollection<Comment>(10, 1);
+            AllComments = new LazyCollection<Comment>(10, 1);
+            ShareCommand = new DelegateCommand(
                 () =>
                 {
                     NavigationService.Navigate(new Uri("/Views/ShareView.xaml", UriKind.Relative));
@@ -40,35 +48,35 @@ namespace ElmeLin
                 () => { return !IsLoading; }
             );
 
-            CommentCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(
+            CommentCommand = new DelegateCommand(
                 () =>
                 {
                     NavigationService.Navigate(new Uri("/Views/PostCommentsView.xaml", UriKind.Relative));
                 },
                 () => { return !IsLoading; }
             );
-            PrevCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => PrevItem(), () => { return !IsNavigating&&this.ArticleListViewModel.SelectedIndex > 0; });
-            NextCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => NextItem(), () => { return !IsNavigating&& HasNext(); });
-            SettingsCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => { NavigationService.Navigate(new Uri("/Views/SettingsView.xaml", UriKind.Relative)); }, () => { return true; });
-            OriginalPageCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() =>
+            PrevCommand = new DelegateCommand(() => PrevItem(), () => { return !IsNavigating&&this.ArticleListViewModel.SelectedIndex > 0; });
+            NextCommand = new DelegateCommand(() => NextItem(), () => { return !IsNavigating&& HasNext(); });
+            SettingsCommand = new DelegateCommand(() => { NavigationService.Navigate(new Uri("/Views/SettingsView.xaml", UriKind.Relative)); }, () => { return true; });
+            OriginalPageCommand = new DelegateCommand(() =>
             {
-                var url = String.Format(System.Globalization.CultureInfo.InvariantCulture, "http://www.prirenex.com/articles/{0}.htm", SelectedItem.Id);
-                new Microsoft.Phone.Tasks.WebBrowserTask() { Uri = new Uri(url) }.Show();
+                var url = String.Format(CultureInfo.InvariantCulture, "http://www.prirenex.com/articles/{0}.htm", SelectedItem.Id);
+                new WebBrowserTask() { Uri = new Uri(url) }.Show();
             }, () => { return true; });
             // Loading starts in the constructor, so the view model shows the list's current
             // selection as soon as it is created.
             RequestContent();
         }
 
-        public Microsoft.Practices.Prism.Commands.DelegateCommand ShareCommand { get; set; }
-        public Microsoft.Practices.Prism.Commands.DelegateCommand CommentCommand { get; set; }
-        public Microsoft.Practices.Prism.Commands.DelegateCommand PrevCommand { get; set; }
-        public Microsoft.Practices.Prism.Commands.DelegateCommand NextCommand { get; set; }
-        public Microsoft.Practices.Prism.Commands.DelegateCommand SettingsCommand { get; set; }
-        public Microsoft.Practices.Prism.Commands.DelegateCommand OriginalPageCommand { get; set; }
+        public DelegateCommand ShareCommand { get; set; }
+        public DelegateCommand CommentCommand { get; set; }
+        public DelegateCommand PrevCommand { get; set; }
+        public DelegateCommand NextCommand { get; set; }
+        public DelegateCommand SettingsCommand { get; set; }
+        public DelegateCommand OriginalPageCommand { get; set; }
 
-        public Infrastructure.LazyCollection<Comment> AllComments { get; private set; }
-        public Infrastructure.LazyCollection<Comment> HotComments { get; private set; }
+        public LazyCollection<Comment> AllComments { get; private set; }
+        public LazyCollection<Comment> HotComments { get; private set; }
 
         #region ObservableProperties
 
@@ -183,9 +191,9 @@ namespace ElmeLin
             }
         }
 
-        System.Net.HttpWebRequest _contentRequest;
-        System.Net.HttpWebRequest _hotCommentsRequest;
-        System.Net.HttpWebRequest _allCommentsRequest;
+        HttpWebRequest _contentRequest;
+        HttpWebRequest _hotCommentsRequest;
+        HttpWebRequest _allCommentsRequest;
 
         string _title;
         public string Title
@@ -221,8 +229,8 @@ namespace ElmeLin
             }
         }
 
-        System.Collections.ObjectModel.ObservableCollection<Paragraph> _Content;
-        public System.Collections.ObjectModel.ObservableCollection<Paragraph> Content
+        ObservableCollection<Paragraph> _Content;
+        public ObservableCollection<Paragraph> Content
         {
             get
             {
@@ -281,7 +289,7 @@ namespace ElmeLin
             Date = SelectedItem.Date;
             // A new collection replaces the old one so paragraphs of the previous article never
             // mix with the ones about to be added.
-            Content = new System.Collections.ObjectModel.ObservableCollection<Paragraph>();
+            Content = new ObservableCollection<Paragraph>();
             // The id is copied now because SelectedItem follows the list's selection, which can
             // move before the asynchronous loads finish.
             var id = SelectedItem.Id;
@@ -289,7 +297,7 @@ namespace ElmeLin
 
             // Cached paragraphs are replayed on the dispatcher because Content is bound to the UI
             // and must be changed on that thread.
-            Microsoft.Phone.Reactive.Observable.ToObservable<Paragraph>(StorageHelper.TryGetItemContentCache(id))
+            Observable.ToObservable<Paragraph>(StorageHelper.TryGetItemContentCache(id))
                 .ObserveOnDispatcher()
                 .Subscribe(item =>
                     {
@@ -321,9 +329,9 @@ namespace ElmeLin
 
         #region ParsingContent
 
-        IEnumerable<Paragraph> GetParagraphs(System.Net.WebResponse response)
+        IEnumerable<Paragraph> GetParagraphs(WebResponse response)
         {
-            using (var reader = new System.IO.StreamReader(new Ionic.Zlib.GZipStream(response.GetResponseStream(), Ionic.Zlib.CompressionMode.Decompress)))
+            using (var reader = new StreamReader(new Ionic.Zlib.GZipStream(response.GetResponseStream(), Ionic.Zlib.CompressionMode.Decompress)))
             {
                 // The first line holds the title and is read only to skip it; paragraphs start on
                 // the second line.
@@ -339,7 +347,7 @@ namespace ElmeLin
                         var image = line.Split('\t');
                         // ImageUrl is always kept even when images are hidden, so turning
                         // ShowImage on later can restore Image from it without refetching.
-                        p.ImageUrl = String.Format(System.Globalization.CultureInfo.InvariantCulture, ServiceAddress.Img, image[1]);
+                        p.ImageUrl = String.Format(CultureInfo.InvariantCulture, ServiceAddress.Img, image[1]);
                         if (Theme.Instance.ShowImage)
                         {
                             p.Image = p.ImageUrl;
@@ -381,9 +389,9 @@ namespace ElmeLin
             }
         }
 
-        IEnumerable<object> GetAllComments(System.Net.WebResponse response)
+        IEnumerable<object> GetAllComments(WebResponse response)
         {
-            using (var reader = new System.IO.StreamReader(new Ionic.Zlib.GZipStream(response.GetResponseStream(), Ionic.Zlib.CompressionMode.Decompress)))
+            using (var reader = new StreamReader(new Ionic.Zlib.GZipStream(response.GetResponseStream(), Ionic.Zlib.CompressionMode.Decompress)))
             {
                 // The first line is the total comment count; int.Parse throws on an empty or
                 // non-numeric line, which ends the sequence with an error before any comment is
@@ -397,15 +405,15 @@ namespace ElmeLin
                 {
                     // Each line is HTML-decoded before splitting, so an encoded tab inside a field
                     // would become a real tab and shift the columns.
-                    line = System.Net.HttpUtility.HtmlDecode(line);
+                    line = HttpUtility.HtmlDecode(line);
                     var ps = line.Split('\t');
                     // Fields by position: id, time, from, content, quote, up, down, uid. A blank
                     // quote becomes null so the view can hide the quote block.
                     var comment = new Comment { Id = ps[0], Time = ps[1], From = ps[2], Content = ps[3], Quote = String.IsNullOrWhiteSpace(ps[4]) ? null : ps[4], Up = ps[5], Down = ps[6], Uid = ps[7] };
                     // The commands capture this comment, so a vote updates the same instance the
                     // list is showing.
-                    comment.UpCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => UpComment(comment), () => { return true; });
-                    comment.DownCommand = new Microsoft.Practices.Prism.Commands.DelegateCommand(() => DownComment(comment), () => { return true; });
+                    comment.UpCommand = new DelegateCommand(() => UpComment(comment), () => { return true; });
+                    comment.DownCommand = new DelegateCommand(() => DownComment(comment), () => { return true; });
                     yield return comment;
                 }
                 // As with paragraphs, a null follows the last comment.
@@ -414,9 +422,9 @@ namespace ElmeLin
 
         }
 
-        IEnumerable<string> GetResponse(System.Net.WebResponse response)
+        IEnumerable<string> GetResponse(WebResponse response)
         {
-            using (var reader = new System.IO.StreamReader(response.GetResponseStream()))
+            using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 var responseString = reader.ReadToEnd();
                 yield return responseString;
@@ -426,12 +434,12 @@ namespace ElmeLin
         void UpComment(Comment comment)
         {
             IsLoading = true;
-            var request = System.Net.WebRequest.CreateHttp(new Uri(String.Format(System.Globalization.CultureInfo.InvariantCulture, "http://www.prirenex.com/Ajax.vote.php?tid={0}&support=1", comment.Uid)));
+            var request = WebRequest.CreateHttp(new Uri(String.Format(CultureInfo.InvariantCulture, "http://www.prirenex.com/Ajax.vote.php?tid={0}&support=1", comment.Uid)));
             request.Method = "GET";
-            Microsoft.Phone.Reactive.Observable.FromAsyncPattern<System.Net.WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
+            Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
                 .Subscribe(response =>
                 {
-                    Microsoft.Phone.Reactive.Observable.ToObservable(GetResponse(response))
+                    Observable.ToObservable(GetResponse(response))
                         .ObserveOnDispatcher()
                         .Subscribe(line =>
                         {
@@ -447,7 +455,7 @@ namespace ElmeLin
                             {
                                 comment.Up = newCount.ToString();
                             }
-                            else { System.Windows.MessageBox.Show("你已经投过票了"); }
+                            else { MessageBox.Show("你已经投过票了"); }
                         });
                 },
                 ex => OnVoteFailed(),
@@ -458,12 +466,12 @@ namespace ElmeLin
         void DownComment(Comment comment)
         {
             IsLoading = true;
-            var request = System.Net.WebRequest.CreateHttp(new Uri(String.Format(System.Globalization.CultureInfo.InvariantCulture, "http://www.prirenex.com/Ajax.vote.php?tid={0}&against=1", comment.Uid)));
+            var request = WebRequest.CreateHttp(new Uri(String.Format(CultureInfo.InvariantCulture, "http://www.prirenex.com/Ajax.vote.php?tid={0}&against=1", comment.Uid)));
             request.Method = "GET";
-            Microsoft.Phone.Reactive.Observable.FromAsyncPattern<System.Net.WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
+            Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
                 .Subscribe(response =>
                 {
-                    Microsoft.Phone.Reactive.Observable.ToObservable(GetResponse(response))
+                    Observable.ToObservable(GetResponse(response))
                         .ObserveOnDispatcher()
                         .Subscribe(line =>
                         {
@@ -477,7 +485,7 @@ namespace ElmeLin
                             {
                                 comment.Down = newCount.ToString();
                             }
-                            else { System.Windows.MessageBox.Show("你已经投过票了"); }
+                            else { MessageBox.Show("你已经投过票了"); }
                         }
                         );
                 },
@@ -494,7 +502,7 @@ namespace ElmeLin
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 IsLoading = false;
-                System.Windows.MessageBox.Show("网络连接失败，稍后请重试.");
+                MessageBox.Show("网络连接失败，稍后请重试.");
             });
         }
 

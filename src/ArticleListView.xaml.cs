@@ -28,14 +28,14 @@ namespace ElmeLin
         /// Loaded can fire more than once. Sync starts only while no data is loaded and no sync is
         /// running, and handlers are removed before being added so each stays subscribed once.
         /// </summary>
-        private void ArticleListView_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        private void ArticleListView_Loaded(object sender, RoutedEventArgs e)
         {
             if (!ViewModel.IsDataLoaded && !ViewModel.IsLoading)
             {
                 ViewModel.StartSync();
             }
             ViewModel.DetailView -= ViewModel_DetailView;
-            ViewModel.DetailView += new EventHandler(ViewModel_DetailView);
+            ViewModel.DetailView += ViewModel_DetailView;
             var root = VisualStatesHelper.GetImplementationRoot(this.MainListBox);
             var bars = from scb in root.GetLogicalChildrenBreadthFirst().OfType<ScrollBar>() where scb.Orientation == System.Windows.Controls.Orientation.Vertical select scb;
             
@@ -69,7 +69,7 @@ namespace ElmeLin
                 ViewModel.Items.More();
             }
         }
-        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             if (transition != null)
             {
@@ -86,7 +86,7 @@ namespace ElmeLin
         /// The details page moves the list's selection for previous and next; only the list that is
         /// shown opens the details page for a new selection. Loaded subscribes again on return.
         /// </summary>
-        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             ViewModel.DetailView -= ViewModel_DetailView;
             base.OnNavigatedFrom(e);

@@ -15,7 +15,7 @@ namespace ElmeLin
         }
 
 
-        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             if (transition != null)
             {
