@@ -297,7 +297,7 @@ namespace ElmeLin
 
             // Cached paragraphs are replayed on the dispatcher because Content is bound to the UI
             // and must be changed on that thread.
-            Observable.ToObservable<Paragraph>(StorageHelper.TryGetItemContentCache(id))
+            Observable.ToObservable(StorageHelper.TryGetItemContentCache(id))
                 .ObserveOnDispatcher()
                 .Subscribe(item =>
                     {

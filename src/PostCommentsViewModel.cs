@@ -326,7 +326,7 @@ namespace ElmeLin
                         {
                             // Reads in 1024-byte chunks until Read returns 0, buffering the whole
                             // image in memory.
-                            int len = b.Read(data, 0, 1024);
+                            int len = b.Read(data, 0, data.Length);
                             if (len == 0)
                                 break;
                             ms.Write(data, 0, len);

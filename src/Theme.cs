@@ -6,7 +6,6 @@ using System.Windows;
 using ElmeLin.ViewModels;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Phone.Reactive;
-using ElmeLin;
 using System.Linq;
 using System.Windows.Controls;
 
@@ -126,13 +125,12 @@ namespace ElmeLin
         /// </summary>
         private Theme()
         {
-            var fonts = new Collection<string>();
-            fonts.Add("Segoe WP");
-            fonts.Add("DengXian");
-            fonts.Add("Microsoft MHei");
-            fonts.Add("Microsoft YaHei");
+            _fonts = new Collection<string>();
+            _fonts.Add("Segoe WP");
+            _fonts.Add("DengXian");
+            _fonts.Add("Microsoft MHei");
+            _fonts.Add("Microsoft YaHei");
 
-            _fonts = fonts;
             // This default is always overwritten by the stored size a few lines below.
             _selectedFontSize = 24;
 
@@ -183,8 +181,7 @@ namespace ElmeLin
             }
             _selectedFont = font;
 
-            var size = StorageHelper.GetFontSize();
-            _selectedFontSize = size;
+            _selectedFontSize = StorageHelper.GetFontSize();
 
             var name = StorageHelper.GetTheme();
             // A stored name matching no theme, such as one removed from this list, falls back to
@@ -223,7 +220,7 @@ namespace ElmeLin
                 ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxEditBackgroundBrush"]).Color = Color.FromArgb(0, 0, 0, 0);
                 ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxForegroundBrush"]).Color = Color.FromArgb(222, 0, 0, 0);
                 ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxEditBorderBrush"]).Color = Color.FromArgb(222, 0, 0, 0);
-                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxSelectionForegroundBrush"]).Color = Color.FromArgb(255, 255, 255, 255);
+                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxSelectionForegroundBrush"]).Color = Colors.White;
                 ((SolidColorBrush)Application.Current.Resources["PhoneTextCaretBrush"]).Color = Color.FromArgb(222, 0, 0, 0);
 
             }
@@ -238,11 +235,11 @@ namespace ElmeLin
                 ((SolidColorBrush)Application.Current.Resources["PhoneContrastBackgroundBrush"]).Color = Colors.White;
                 ((SolidColorBrush)Application.Current.Resources["PhoneContrastForegroundBrush"]).Color = Colors.Black;
                 ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxBrush"]).Color = Color.FromArgb(191, 255, 255, 255);
-                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxEditBackgroundBrush"]).Color = Color.FromArgb(255, 255, 255, 255);
-                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxForegroundBrush"]).Color = Color.FromArgb(255, 0, 0, 0);
-                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxEditBorderBrush"]).Color = Color.FromArgb(255, 255, 255, 255);
-                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxSelectionForegroundBrush"]).Color = Color.FromArgb(255, 255, 255, 255);
-                ((SolidColorBrush)Application.Current.Resources["PhoneTextCaretBrush"]).Color = Color.FromArgb(255, 0, 0, 0);
+                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxEditBackgroundBrush"]).Color = Colors.White;
+                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxForegroundBrush"]).Color = Colors.Black;
+                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxEditBorderBrush"]).Color = Colors.White;
+                ((SolidColorBrush)Application.Current.Resources["PhoneTextBoxSelectionForegroundBrush"]).Color = Colors.White;
+                ((SolidColorBrush)Application.Current.Resources["PhoneTextCaretBrush"]).Color = Colors.Black;
 
             }
 
@@ -266,7 +263,7 @@ namespace ElmeLin
 
 
             // Assumes a ThemeLocator resource is declared; without it the next line throws.
-            ThemeLocator themelocator = (Application.Current.Resources["ThemeLocator"] as ThemeLocator);
+            ThemeLocator themelocator = Application.Current.Resources["ThemeLocator"] as ThemeLocator;
             themelocator.Font = SelectedFont;
             themelocator.FontSize = SelectedFontSize;
             themelocator.ShowImage = ShowImage;

@@ -42,14 +42,14 @@ namespace ElmeLin.Core
                 }
                 // Topic name, link, icon and summary all come from the last dd of the entry, which
                 // must hold an anchor wrapping an img plus a span.
-                article.Topic = node.Element("dl").Elements("dd").Last<HtmlNode>().Element("a").Element("img").Attributes["alt"].Value;
-                article.TopicPage = node.Element("dl").Elements("dd").Last<HtmlNode>().Element("a").Attributes["href"].Value;
+                article.Topic = node.Element("dl").Elements("dd").Last().Element("a").Element("img").Attributes["alt"].Value;
+                article.TopicPage = node.Element("dl").Elements("dd").Last().Element("a").Attributes["href"].Value;
                 if (!article.TopicPage.StartsWith("http://"))
                 {
                     article.TopicPage = "http://www.prirenex.com" + article.TopicPage;
                 }
-                article.TopicImage = node.Element("dl").Elements("dd").Last<HtmlNode>().Element("a").Element("img").Attributes["src"].Value;
-                article.Desc = node.Element("dl").Elements("dd").Last<HtmlNode>().Element("span").InnerText;
+                article.TopicImage = node.Element("dl").Elements("dd").Last().Element("a").Element("img").Attributes["src"].Value;
+                article.Desc = node.Element("dl").Elements("dd").Last().Element("span").InnerText;
                 articles.Add(article);
             }
             return articles;

@@ -15,8 +15,7 @@ namespace ElmeLin.Phone
             Dispatcher ui = Deployment.Current.Dispatcher;
             if (!ui.CheckAccess())
             {
-                Deployment.Current.Dispatcher.BeginInvoke(action);
-                return;
+                ui.BeginInvoke(action);
             }else{
                 action();   
             }

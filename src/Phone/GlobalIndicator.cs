@@ -35,8 +35,7 @@ namespace ElmeLin.Phone
 
         private void OnRootFrameNavigated(object sender, NavigationEventArgs e)
         {
-            object content = e.Content;
-            PhoneApplicationPage phoneApplicationPage = content as PhoneApplicationPage;
+            PhoneApplicationPage phoneApplicationPage = e.Content as PhoneApplicationPage;
             _currentPage = phoneApplicationPage;
             if (phoneApplicationPage != null)
             {
@@ -46,20 +45,20 @@ namespace ElmeLin.Phone
                 // Near-zero opacity with a transparent foreground makes the tray practically
                 // invisible while still hosting the progress indicator.
                 phoneApplicationPage.SetValue(SystemTray.OpacityProperty, 0.001);
-                phoneApplicationPage.SetValue(SystemTray.BackgroundColorProperty, Color.FromArgb(255, 0, 0, 0));
+                phoneApplicationPage.SetValue(SystemTray.BackgroundColorProperty, Colors.Black);
                 phoneApplicationPage.SetValue(SystemTray.ForegroundColorProperty, Color.FromArgb(0, 255, 255, 255));
             }
         }
 
-        private static GlobalIndicator _in;
+        private static GlobalIndicator _instance;
         public static GlobalIndicator Instance
         {
             get
             {
                 // Lazily created and not thread-safe; App sets it up on the UI thread before other
                 // use.
-                if (_in == null) _in = new GlobalIndicator();
-                return _in;
+                if (_instance == null) _instance = new GlobalIndicator();
+                return _instance;
             }
             
         }

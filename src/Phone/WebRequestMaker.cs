@@ -128,9 +128,8 @@ namespace ElmeLin.Phone
             HttpWebRequest.CookieContainer = MyCookieContainer;
 
             HttpWebRequest.BeginGetRequestStream(
-                new AsyncCallback(asynchronousResult =>
+                result =>
                 {
-                    IAsyncResult result = asynchronousResult;
                     // A failure opening or writing the body stream, as after the timeout's abort,
                     // reports failure once, as the response's failures do.
                     try
@@ -197,7 +196,7 @@ namespace ElmeLin.Phone
                     },
                 null);
 
-                }),
+                },
                 null
             );
             // The timeout runs from when the body write starts, so a slow upload counts against it

@@ -149,7 +149,7 @@ namespace ElmeLin.ViewModels
             {
                
                 // Linear scan per article: the work grows with articles × topics.
-                if (Topics.Where<Topic>(t => t.Name == article.Topic).Count() == 0)
+                if (Topics.Where(t => t.Name == article.Topic).Count() == 0)
                 {
                     topic = new Topic();
                     topic.Name = article.Topic;
