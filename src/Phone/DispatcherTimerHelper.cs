@@ -11,9 +11,9 @@ namespace ElmeLin.Phone
         /// running and it fires again. Must be called on the UI thread, since a DispatcherTimer
         /// ticks on the dispatcher that created it.
         /// </summary>
-        public static void On(TimeSpan fromSeconds, Action action)
+        public static void On(TimeSpan interval, Action action)
         {
-            DispatcherTimer dispatcherTimer = new DispatcherTimer {Interval = fromSeconds};
+            DispatcherTimer dispatcherTimer = new DispatcherTimer {Interval = interval};
             dispatcherTimer.Tick += (s, args) =>
                                         {
                                             action();
@@ -26,11 +26,11 @@ namespace ElmeLin.Phone
         /// Same one-shot timer, but created through the UI dispatcher so it can be started from any
         /// thread.
         /// </summary>
-        public static void OnWithDispatcher(TimeSpan fromSeconds, Action action)
+        public static void OnWithDispatcher(TimeSpan interval, Action action)
         {
             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                                          {
-                                                             DispatcherTimer dispatcherTimer = new DispatcherTimer { Interval = fromSeconds };
+                                                             DispatcherTimer dispatcherTimer = new DispatcherTimer { Interval = interval };
                                                              dispatcherTimer.Tick += (s, args) =>
                                                              {
                                                                  action();

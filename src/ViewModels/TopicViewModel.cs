@@ -40,12 +40,12 @@ namespace ElmeLin.ViewModels
             // fetched.
             if (ArticleDisplay != null && ArticleDisplay.Count>0) return;
            
-            HtmlWeb hw = new HtmlWeb();
+            HtmlWeb htmlWeb = new HtmlWeb();
             // The page is decoded as GB2312 text.
-            hw.LoadAsync(SelectedTopic.Page, new Gb2312Encoding());
+            htmlWeb.LoadAsync(SelectedTopic.Page, new Gb2312Encoding());
            
             GlobalIndicator.Instance.Set("", true, true);
-            hw.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
+            htmlWeb.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
             {
                 // A null document hides the indicator, posted to the UI thread, and leaves the
                 // list unchanged.

@@ -33,11 +33,11 @@ namespace ElmeLin.Views
             if (!string.IsNullOrEmpty(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Content) && sPanelContent.Children.Count > 0) return;
 
             Models.Article article = ViewModelLocator.DetailViewModelStatic.SelectedArticle;
-            HtmlWeb hw = new HtmlWeb();
-            hw.LoadAsync(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Page, new Gb2312Encoding());
+            HtmlWeb htmlWeb = new HtmlWeb();
+            htmlWeb.LoadAsync(ViewModelLocator.DetailViewModelStatic.SelectedArticle.Page, new Gb2312Encoding());
 
             GlobalIndicator.Instance.Set("", true, true);
-            hw.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
+            htmlWeb.LoadCompleted += (s, e) => DispatcherHelper.BeginInvokeOnUIThread(() =>
             {
                 if (e.Document == null)
                 {
@@ -49,13 +49,13 @@ namespace ElmeLin.Views
                     return;
                 }
                
-                HtmlNode tt = e.Document.GetElementbyId("news_content");
+                HtmlNode contentNode = e.Document.GetElementbyId("news_content");
                 string content = "";
                 // Text of the paragraphs is joined without separators, so line breaks come only
                 // from newlines inside their text.
-                foreach (var link in tt.Elements("p"))
+                foreach (var paragraph in contentNode.Elements("p"))
                 {
-                    content += link.InnerText.Replace("&nbsp;", "");
+                    content += paragraph.InnerText.Replace("&nbsp;", "");
                 }
                 article.Content = content;
 
@@ -63,7 +63,7 @@ namespace ElmeLin.Views
 
                 // Each match is the text before a newline or the end; for "a\r\n\r\nb" the matches
                 // are "a\r", "\r", "b" and "", giving the paragraphs "a" and "b".
-                Regex r = new Regex(@"(.*?)(\n|$)", RegexOptions.IgnoreCase);  //set Patern default
+                Regex r = new Regex(@"(.*?)(\n|$)", RegexOptions.IgnoreCase);
 
                 MatchCollection mc = r.Matches(content);
 
@@ -78,7 +78,7 @@ namespace ElmeLin.Views
                         tb.TextWrapping = TextWrapping.Wrap;
                         tb.Margin = new Thickness(12, 6, 12, 6);
                         tb.Opacity = 0.8;
-                        tb.Foreground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
+                        tb.Foreground = new SolidColorBrush(Colors.Black);
 
                         // Stripping "\r" handles CRLF line endings.
                         tb.Text = ma.Groups[1].Value.Replace("\r", "");
