@@ -46,9 +46,9 @@ namespace ElmeLin
         HttpWebRequest RequestComments(string address, int id, LazyCollection<Comment> comments, Action<int> setCount, Action setLoaded)
         {
             comments.ClearAll();
-            return Request(address, id, GetAllComments, item =>
+            return Request(address, id, GetComments, item =>
             {
-                // GetAllComments gives the count first, then the comments, then null.
+                // GetComments gives the count first, then the comments, then null.
                 if (item is int)
                 {
                     setCount((int)item);

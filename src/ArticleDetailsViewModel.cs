@@ -229,18 +229,18 @@ namespace ElmeLin
             }
         }
 
-        ObservableCollection<Paragraph> _Content;
+        ObservableCollection<Paragraph> _content;
         public ObservableCollection<Paragraph> Content
         {
             get
             {
-                return _Content;
+                return _content;
             }
             set
             {
-                if (_Content != value)
+                if (_content != value)
                 {
-                    _Content = value;
+                    _content = value;
                     this.RaisePropertyChanged(() => Content);
                 }
             }
@@ -389,7 +389,7 @@ namespace ElmeLin
             }
         }
 
-        IEnumerable<object> GetAllComments(WebResponse response)
+        IEnumerable<object> GetComments(WebResponse response)
         {
             using (var reader = new StreamReader(new Ionic.Zlib.GZipStream(response.GetResponseStream(), Ionic.Zlib.CompressionMode.Decompress)))
             {
@@ -406,10 +406,10 @@ namespace ElmeLin
                     // Each line is HTML-decoded before splitting, so an encoded tab inside a field
                     // would become a real tab and shift the columns.
                     line = HttpUtility.HtmlDecode(line);
-                    var ps = line.Split('\t');
+                    var fields = line.Split('\t');
                     // Fields by position: id, time, from, content, quote, up, down, uid. A blank
                     // quote becomes null so the view can hide the quote block.
-                    var comment = new Comment { Id = ps[0], Time = ps[1], From = ps[2], Content = ps[3], Quote = String.IsNullOrWhiteSpace(ps[4]) ? null : ps[4], Up = ps[5], Down = ps[6], Uid = ps[7] };
+                    var comment = new Comment { Id = fields[0], Time = fields[1], From = fields[2], Content = fields[3], Quote = String.IsNullOrWhiteSpace(fields[4]) ? null : fields[4], Up = fields[5], Down = fields[6], Uid = fields[7] };
                     // The commands capture this comment, so a vote updates the same instance the
                     // list is showing.
                     comment.UpCommand = new DelegateCommand(() => UpComment(comment), () => { return true; });

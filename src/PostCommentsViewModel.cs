@@ -62,8 +62,8 @@ namespace ElmeLin
         }
 
         private string _validate, _comments,
-            _Title, _Username
-            ,_Email ,_Homepage;
+            _title, _userName
+            ,_email ,_homepage;
 
         public string Validate
         {
@@ -104,13 +104,13 @@ namespace ElmeLin
         {
             get
             {
-                return _Title;
+                return _title;
             }
             set
             {
-                if (value != _Title)
+                if (value != _title)
                 {
-                    _Title = value;
+                    _title = value;
                     RaisePropertyChanged(() => Title);
                     PostCommand.RaiseCanExecuteChanged();
                 }
@@ -121,13 +121,13 @@ namespace ElmeLin
         {
             get
             {
-                return _Username;
+                return _userName;
             }
             set
             {
-                if (value != _Username)
+                if (value != _userName)
                 {
-                    _Username = value;
+                    _userName = value;
                     RaisePropertyChanged(() => UserName);
                     PostCommand.RaiseCanExecuteChanged();
                 }
@@ -138,13 +138,13 @@ namespace ElmeLin
         {
             get
             {
-                return _Email;
+                return _email;
             }
             set
             {
-                if (value != _Email)
+                if (value != _email)
                 {
-                    _Email = value;
+                    _email = value;
                     RaisePropertyChanged(() => Email);
                     PostCommand.RaiseCanExecuteChanged();
                 }
@@ -155,13 +155,13 @@ namespace ElmeLin
         {
             get
             {
-                return _Homepage;
+                return _homepage;
             }
             set
             {
-                if (value != _Homepage)
+                if (value != _homepage)
                 {
-                    _Homepage = value;
+                    _homepage = value;
                     RaisePropertyChanged(() => Homepage);
                     PostCommand.RaiseCanExecuteChanged();
                 }

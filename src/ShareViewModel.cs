@@ -34,14 +34,14 @@ namespace ElmeLin
                                   this.RaisePropertyChanged(() => Password);
                               });
             // Both commands report CanExecute false while IsLoading is true.
-            PostCommand = new DelegateCommand(() => PostComments(), () => !IsLoading);
+            PostCommand = new DelegateCommand(() => PostStatus(), () => !IsLoading);
             CancelCommand = new DelegateCommand(() => NavigationService.GoBack(), () => !IsLoading);
             // Default status is the article title, a space, then the article page link built from
             // its Id.
             this.Status = string.Format("{0} http://prirenex.com/articles/{1}.htm", viewModel.Title, viewModel.Id);
         }
 
-        private void PostComments()
+        private void PostStatus()
         {
             // Credentials are saved in the background without waiting. They are kept even if the
             // post below fails.
