@@ -79,11 +79,9 @@ namespace ElmeLin
             // screen to remain active until the application is ready to render.
             RootFrame = new PhoneApplicationFrame();
 
-            #region
             // The status-bar indicator must hook the frame's navigation events before any page is
             // shown, so it can attach itself to the first page as well.
             GlobalIndicator.Instance.Initialize(RootFrame);
-            #endregion
             
             // RootVisual is set only after the first navigation completes, so the splash screen
             // stays up until a page can render.
